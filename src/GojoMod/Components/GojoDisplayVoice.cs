@@ -1,0 +1,14 @@
+using UnityEngine;
+using GojoMod.Audio;
+
+namespace GojoMod.Components
+{
+	// Plays the select line when the character display appears.
+	public class GojoDisplayVoice : MonoBehaviour
+	{
+		void OnEnable()
+		{
+			GojoSounds.Play(null, "select");
+		}
+	}
+}
