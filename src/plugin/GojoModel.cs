@@ -1,5 +1,6 @@
 using GojoMod.Components;
 using R2API;
+using RoR2;
 using UnityEngine;
 
 namespace GojoMod
