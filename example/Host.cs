@@ -80,6 +80,7 @@ public class Host
         Rig.localUserViewer = localUser;
         Rig.target = Player;
         Console.WriteLine($"spawned {Player.name} for {master.name}");
+        Run(Engine.FrameTime);
     }
 
     // Runs the frames for this long, with the player's input pushed each frame.

@@ -82,10 +82,15 @@ namespace BepInEx.Configuration
     public class ConfigFile
     {
         private readonly string path;
+        private readonly string[] lines;
         private readonly List<(string section, string key, string value, string description)> entries =
             new List<(string, string, string, string)>();
 
-        public ConfigFile(string path, bool saveOnInit) { this.path = path; }
+        public ConfigFile(string path, bool saveOnInit)
+        {
+            this.path = path;
+            lines = File.Exists(path) ? File.ReadAllLines(path) : new string[0];
+        }
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
         {
@@ -100,9 +105,8 @@ namespace BepInEx.Configuration
 
         private string Read(string section, string key)
         {
-            if (!File.Exists(path)) return null;
             string current = null;
-            foreach (string line in File.ReadAllLines(path).Select(l => l.Trim()))
+            foreach (string line in lines.Select(l => l.Trim()))
             {
                 if (line.StartsWith("[")) current = line.Trim('[', ']');
                 else if (current == section && !line.StartsWith("#") && line.Contains("=") && line.Split('=')[0].Trim() == key)
