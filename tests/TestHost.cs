@@ -39,6 +39,40 @@ public sealed class TestHost : IDisposable
         return log.ToString().Substring(start);
     }
 
+    // a 16-bit PCM WAV file of a sine tone (frequency 0: a steady level)
+    public static void Wav(string path, int rate, int channels, double frequency, double seconds, double level, short bits = 16)
+    {
+        using var writer = new BinaryWriter(File.Create(path));
+        int frames = (int)(rate * seconds), bytes = frames * channels * bits / 8;
+        writer.Write("RIFF".ToCharArray());
+        writer.Write(36 + bytes);
+        writer.Write("WAVEfmt ".ToCharArray());
+        writer.Write(16);
+        writer.Write((short)1);
+        writer.Write((short)channels);
+        writer.Write(rate);
+        writer.Write(rate * channels * bits / 8);
+        writer.Write((short)(channels * bits / 8));
+        writer.Write(bits);
+        writer.Write("data".ToCharArray());
+        writer.Write(bytes);
+        for (int i = 0; i < frames * channels; i++)
+        {
+            double value = level * (frequency > 0 ? Math.Sin(2 * Math.PI * frequency * (i / channels) / rate) : 1.0);
+            if (bits == 16) writer.Write((short)(value * 32767));
+            else writer.Write((byte)(value * 127 + 128));
+        }
+    }
+
+    // the loudest sample of the audio output between two times
+    public static float Peak(double from, double to)
+    {
+        float peak = 0f;
+        for (int i = (int)(from * 48000) * 2; i < Math.Min(Engine.AudioOut.Count, (int)(to * 48000) * 2); i++)
+            peak = Math.Max(peak, Math.Abs(Engine.AudioOut[i]));
+        return peak;
+    }
+
     public void Dispose()
     {
         Console.SetOut(console);
