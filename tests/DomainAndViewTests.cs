@@ -12,7 +12,7 @@ public class DomainAndViewTests
     private static bool VoidShown(TestHost test) => (Camera(test).cullingMask & (1 << LayerIndex.world.intVal)) == 0;
 
     // 20 frames at 4 fps: Gojo's anchor for 2.5 s, then the opponent's; an effect, a prop and a sound
-    private static void Cutscene(string folder, int frames = 20, float fps = 4f)
+    internal static void Cutscene(string folder, int frames = 20, float fps = 4f)
     {
         string Frame(int i) => i < 10 ? "{\"p\":[0,2,5],\"f\":[0,0,-1],\"u\":[0,1,0],\"fov\":50,\"a\":0}"
             : "{\"p\":[1,1,1],\"f\":[0,0,1],\"u\":[0,1,0],\"fov\":40,\"a\":1}";

@@ -79,4 +79,68 @@ public class SoundTests
         Assert.Equal(quiet, Red("volume = 1\nred_fire =\n", out fire), 3);
         Assert.True(fire > 0f);
     }
+
+    [Fact]
+    public void AVoiceLineWaitsForTheOneSpeakingAndAStingerCutsIn()
+    {
+        using var test = new TestHost(setup: folder =>
+        {
+            string sounds = Sounds(folder);
+            TestHost.Wav(Path.Combine(sounds, "long.wav"), 48000, 1, 0, 3.0, 0.5);
+            TestHost.Wav(Path.Combine(sounds, "short.wav"), 48000, 1, 0, 0.3, 0.5);
+            TestHost.Wav(Path.Combine(sounds, "VoBtl_CP_050_SpAtk_1_011010.wav"), 48000, 1, 0, 0.5, 0.25);
+            File.WriteAllText(Path.Combine(sounds, "voice_groups.json"),
+                "{\"start_01\": [\"long\"], \"start_02\": [\"long\"], \"start_03\": [\"long\"], \"cursedenergyattack1_1_01_01\": [\"short\"]}");
+            Directory.CreateDirectory(Path.Combine(folder, "..", "config"));
+            File.WriteAllText(Path.Combine(folder, "..", "config", "com.cyvoro.SatoruGojo.cfg"), "[Testing]\nFree cursed energy = true\n");
+            DomainAndViewTests.Cutscene(folder);
+        });
+        const float speaking = 0.5f * 0.6f * 0.3f;
+        double start = Engine.AudioOut.Count / 96000.0;
+        test.Run("hold skill2 0.2");
+        Assert.Equal(speaking, TestHost.Peak(start, start + 0.2), 4);
+        test.Run("key X 1.4");
+        Assert.Equal(speaking / 2f, TestHost.Peak(start + 1.45, start + 1.6), 4);
+        test.Run("wait 6");
+        start = Engine.AudioOut.Count / 96000.0;
+        test.Run("hold skill2 0.2");
+        Assert.InRange(TestHost.Peak(start, start + 0.2), 0.01f, speaking * 0.99f);
+    }
+
+    [Fact]
+    public void BluesLoopStopsWhenItsOrbGoes()
+    {
+        using var test = new TestHost(setup: folder => TestHost.Wav(Path.Combine(Sounds(folder), "blue_loop.wav"), 48000, 1, 0, 0.5, 0.5));
+        double start = Engine.AudioOut.Count / 96000.0;
+        test.Run("aim 0 1 30", "hold skill2 0.2", "wait 7");
+        Assert.True(TestHost.Peak(start + 2.0, start + 5.0) > 0f);
+        Assert.Equal(0f, TestHost.Peak(start + 7.0, start + 7.2));
+    }
+
+    [Fact]
+    public void KillsSometimesAndDeathAlwaysHaveTheirLines()
+    {
+        using var test = new TestHost(setup: folder =>
+        {
+            TestHost.Wav(Path.Combine(Sounds(folder), "kill.wav"), 48000, 1, 0, 0.05, 0.5);
+            TestHost.Wav(Path.Combine(Sounds(folder), "death.wav"), 48000, 1, 0, 0.5, 0.5);
+        });
+        int spoken = 0;
+        for (int i = 0; i < 60; i++)
+        {
+            test.Run("enemy 0 5");
+            double start = Engine.AudioOut.Count / 96000.0;
+            test.Host.Enemies[i].healthComponent.TakeDamage(new DamageInfo { attacker = test.Host.Player, damage = 500f });
+            test.Run("wait 0.1");
+            if (TestHost.Peak(start, start + 0.1) > 0f) spoken++;
+        }
+        Assert.InRange(spoken, 14, 34);
+
+        double fell = Engine.AudioOut.Count / 96000.0;
+        test.Run("hit 500", "hit 500", "wait 0.2");
+        var body = test.Host.Player.GetComponent<CharacterBody>();
+        Assert.False(body.healthComponent.alive);
+        float distance = Vector3.Distance(test.Host.Rig.sceneCam.transform.position, body.corePosition);
+        Assert.Equal(0.5f * 0.3f * 5f / distance, TestHost.Peak(fell, fell + 0.2), 3);
+    }
 }

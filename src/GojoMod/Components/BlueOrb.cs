@@ -36,7 +36,7 @@ namespace GojoMod.Components
 			float scale = Mathf.Lerp(0.5f, 1.3f, charge) * 1.2f;
 			orb.effect = GojoFx.SpawnLooping(GojoFx.Blue(orb.level), from, Quaternion.LookRotation(target - from), orb.transform, scale);
 
-			orb.loop = GojoSounds.Play(orb.gameObject, "blue_loop");
+			orb.loop = GojoSounds.Play(orb.gameObject, "blue_loop", 1f, true);
 		}
 
 		// Grows with level and charge.
