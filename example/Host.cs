@@ -149,7 +149,10 @@ public class Host
             case "wait":
                 Run(Arg(0));
                 break;
-            case "hit" when Enemies.Count > 0 && Player:
+            case "hit" when Enemies.Count == 0 || !Player:
+                Console.WriteLine("no enemy to hit with: spawn one with enemy X Z");
+                break;
+            case "hit":
                 var health = Player.GetComponent<HealthComponent>();
                 float before = health.health;
                 health.TakeDamage(new DamageInfo { attacker = Enemies[0].gameObject, damage = Arg(0), position = health.body.corePosition });

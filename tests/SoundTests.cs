@@ -143,4 +143,28 @@ public class SoundTests
         float distance = Vector3.Distance(test.Host.Rig.sceneCam.transform.position, body.corePosition);
         Assert.Equal(0.5f * 0.3f * 5f / distance, TestHost.Peak(fell, fell + 0.2), 3);
     }
+
+    [Fact]
+    public void LevelmaxPlaysWhenAGainLiftsTheLevelAndFillsTheGauge()
+    {
+        using var test = new TestHost(setup: folder => TestHost.Wav(Path.Combine(Sounds(folder), "levelmax.wav"), 48000, 1, 0, 0.2, 0.5));
+        test.Run("aim 0 1 -10", "hold skill4 0.1", "wait 0.5", "enemy 0 2", "aim 0 1 2");
+        while (test.Host.CursedEnergy < 80f)
+        {
+            if (!test.Host.Enemies.Last().healthComponent.alive) test.Run("enemy 0 2");
+            test.Run("hold skill1 0.2");
+        }
+        Assert.InRange(test.Host.CursedEnergy, 80f, 85.7f);
+        double start = Engine.AudioOut.Count / 96000.0;
+        test.Run("wait 9");
+        Assert.Equal(100f, test.Host.CursedEnergy);
+        Assert.True(TestHost.Peak(start, start + 9) > 0f);
+
+        test.Run("hold skill4 0.1", "wait 10.5");
+        Assert.Equal(95f, test.Host.CursedEnergy);
+        start = Engine.AudioOut.Count / 96000.0;
+        test.Run("wait 10");
+        Assert.Equal(100f, test.Host.CursedEnergy);
+        Assert.Equal(0f, TestHost.Peak(start, start + 10));
+    }
 }
