@@ -24,6 +24,7 @@ public class Host
     private Vector3 moveVector;
     private float moveUntil;
     private readonly Dictionary<string, float> heldUntil = new Dictionary<string, float>();
+    private readonly Dictionary<EntityStateMachine, string> shownStates = new Dictionary<EntityStateMachine, string>();
 
     // The plugin's build output beside this program's: src/bin/<configuration>/netstandard2.1
     public static string DefaultPluginFolder() => Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", "bin",
@@ -102,6 +103,20 @@ public class Host
                 input.jump.PushState(Held("jump"));
             }
             Engine.Frame();
+            ShowStateChanges();
+        }
+    }
+
+    // what the player's state machines turn to, as it happens
+    private void ShowStateChanges()
+    {
+        if (!Player) return;
+        foreach (var machine in Player.GetComponents<EntityStateMachine>())
+        {
+            string state = machine.state?.GetType().Name;
+            if (shownStates.TryGetValue(machine, out string shown) && shown != state)
+                Console.WriteLine($"  {Time.time:0.00}s {machine.customName}: {state}");
+            shownStates[machine] = state;
         }
     }
 

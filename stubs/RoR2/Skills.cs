@@ -27,6 +27,7 @@ namespace RoR2.Skills
         {
             skillSlot.stateMachine.SetNextState(activationState.Instantiate());
             skillSlot.stock -= stockToConsume;
+            if (skillSlot.stock < baseMaxStock && skillSlot.cooldownRemaining <= 0f) skillSlot.cooldownRemaining = baseRechargeInterval;
         }
     }
 
@@ -99,7 +100,6 @@ namespace RoR2
             var machine = stateMachine;
             if (!IsReady() || !machine || !machine.CanInterruptState(skillDef.interruptPriority)) return false;
             skillDef.OnExecute(this);
-            if (stock < skillDef.baseMaxStock && cooldownRemaining <= 0f) cooldownRemaining = skillDef.baseRechargeInterval;
             return true;
         }
     }
