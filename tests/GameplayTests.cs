@@ -14,7 +14,7 @@ public class GameplayTests
     private static GameObject Live(string name) => UnityEngine.Object.FindObjectsOfType<Transform>().FirstOrDefault(t => t.name == name)?.gameObject;
     private static string Animator(TestHost test) => test.Host.Player.GetComponentInChildren<Animator>().currentState;
 
-    private static void Config(string folder, string section, string line)
+    internal static void Config(string folder, string section, string line)
     {
         Directory.CreateDirectory(Path.Combine(folder, "..", "config"));
         File.WriteAllText(Path.Combine(folder, "..", "config", "com.cyvoro.SatoruGojo.cfg"), $"[{section}]\n{line}\n");

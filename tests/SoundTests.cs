@@ -91,8 +91,7 @@ public class SoundTests
             TestHost.Wav(Path.Combine(sounds, "VoBtl_CP_050_SpAtk_1_011010.wav"), 48000, 1, 0, 0.5, 0.25);
             File.WriteAllText(Path.Combine(sounds, "voice_groups.json"),
                 "{\"start_01\": [\"long\"], \"start_02\": [\"long\"], \"start_03\": [\"long\"], \"cursedenergyattack1_1_01_01\": [\"short\"]}");
-            Directory.CreateDirectory(Path.Combine(folder, "..", "config"));
-            File.WriteAllText(Path.Combine(folder, "..", "config", "com.cyvoro.SatoruGojo.cfg"), "[Testing]\nFree cursed energy = true\n");
+            GameplayTests.Config(folder, "Testing", "Free cursed energy = true");
             DomainAndViewTests.Cutscene(folder);
         });
         const float speaking = 0.5f * 0.6f * 0.3f;
