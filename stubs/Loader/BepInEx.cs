@@ -25,8 +25,7 @@ namespace BepInEx
     {
         [Flags] public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
 
-        public string DependencyGUID { get; }
-        public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency) { DependencyGUID = guid; }
+        public BepInDependency(string guid, DependencyFlags flags = DependencyFlags.HardDependency) { }
     }
 
     public static class Paths
@@ -38,7 +37,6 @@ namespace BepInEx
     public class PluginInfo
     {
         public string Location { get; internal set; }
-        public BepInPlugin Metadata { get; internal set; }
     }
 
     public abstract class BaseUnityPlugin : MonoBehaviour
@@ -50,7 +48,7 @@ namespace BepInEx
         protected BaseUnityPlugin()
         {
             var metadata = GetType().GetCustomAttribute<BepInPlugin>();
-            Info = new PluginInfo { Location = GetType().Assembly.Location, Metadata = metadata };
+            Info = new PluginInfo { Location = GetType().Assembly.Location };
             Logger = new ManualLogSource(metadata.Name);
             Config = new ConfigFile(Path.Combine(Paths.ConfigPath, metadata.GUID + ".cfg"), true);
         }

@@ -43,7 +43,6 @@ namespace UnityEngine
         internal readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public void SetFloat(string property, float value) => values[property] = value;
         public void SetVector(string property, Vector4 value) => values[property] = value;
-        public float GetFloat(string property) => values.TryGetValue(property, out var v) && v is float f ? f : 0f;
     }
 
     public class Renderer : Component
