@@ -126,14 +126,14 @@ public class Host
     {
         string[] words = line.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
         if (words.Length == 0) return;
+        // hold, key and sound take a name before their numbers
         float[] n = new float[words.Length - 1];
-        for (int i = 1; i < words.Length; i++)
-            if (words[0] != "hold" && words[0] != "key" && words[0] != "sound" || i > 1)
-                if (!float.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i - 1]))
-                {
-                    Console.WriteLine("bad number: " + line);
-                    return;
-                }
+        for (int i = words[0] is "hold" or "key" or "sound" ? 2 : 1; i < words.Length; i++)
+            if (!float.TryParse(words[i], NumberStyles.Float, CultureInfo.InvariantCulture, out n[i - 1]))
+            {
+                Console.WriteLine("bad number: " + line);
+                return;
+            }
         float Arg(int i, float fallback = 0f) => i < n.Length ? n[i] : fallback;
         switch (words[0])
         {
@@ -225,23 +225,28 @@ public class Host
         Console.WriteLine("effects: " + string.Join(", ", effects));
     }
 
-    private static void SaveSound(string path)
+    // a RIFF WAVE file of PCM samples, already laid out as bytes
+    public static void WriteWav(string path, int rate, int channels, short bits, byte[] data)
     {
         using var writer = new BinaryWriter(File.Create(path));
-        int bytes = Engine.AudioOut.Count * 2;
         writer.Write("RIFF".ToCharArray());
-        writer.Write(36 + bytes);
+        writer.Write(36 + data.Length);
         writer.Write("WAVEfmt ".ToCharArray());
         writer.Write(16);
         writer.Write((short)1);
-        writer.Write((short)2);
-        writer.Write(48000);
-        writer.Write(48000 * 4);
-        writer.Write((short)4);
-        writer.Write((short)16);
+        writer.Write((short)channels);
+        writer.Write(rate);
+        writer.Write(rate * channels * bits / 8);
+        writer.Write((short)(channels * bits / 8));
+        writer.Write(bits);
         writer.Write("data".ToCharArray());
-        writer.Write(bytes);
-        foreach (float sample in Engine.AudioOut) writer.Write((short)Math.Clamp(sample * 32767f, -32768f, 32767f));
+        writer.Write(data.Length);
+        writer.Write(data);
+    }
+
+    private static void SaveSound(string path)
+    {
+        WriteWav(path, 48000, 2, 16, Engine.AudioOut.SelectMany(s => BitConverter.GetBytes((short)Math.Clamp(s * 32767f, -32768f, 32767f))).ToArray());
         Console.WriteLine($"saved {Engine.AudioOut.Count / 2 / 48000f:0.00}s of sound to {path}");
     }
 }

@@ -42,26 +42,14 @@ public sealed class TestHost : IDisposable
     // a 16-bit PCM WAV file of a sine tone (frequency 0: a steady level)
     public static void Wav(string path, int rate, int channels, double frequency, double seconds, double level, short bits = 16)
     {
-        using var writer = new BinaryWriter(File.Create(path));
-        int frames = (int)(rate * seconds), bytes = frames * channels * bits / 8;
-        writer.Write("RIFF".ToCharArray());
-        writer.Write(36 + bytes);
-        writer.Write("WAVEfmt ".ToCharArray());
-        writer.Write(16);
-        writer.Write((short)1);
-        writer.Write((short)channels);
-        writer.Write(rate);
-        writer.Write(rate * channels * bits / 8);
-        writer.Write((short)(channels * bits / 8));
-        writer.Write(bits);
-        writer.Write("data".ToCharArray());
-        writer.Write(bytes);
-        for (int i = 0; i < frames * channels; i++)
+        var data = new MemoryStream();
+        for (int i = 0; i < (int)(rate * seconds) * channels; i++)
         {
             double value = level * (frequency > 0 ? Math.Sin(2 * Math.PI * frequency * (i / channels) / rate) : 1.0);
-            if (bits == 16) writer.Write((short)(value * 32767));
-            else writer.Write((byte)(value * 127 + 128));
+            if (bits == 16) data.Write(BitConverter.GetBytes((short)(value * 32767)));
+            else data.WriteByte((byte)(value * 127 + 128));
         }
+        Host.WriteWav(path, rate, channels, bits, data.ToArray());
     }
 
     // the loudest sample of the audio output between two times

@@ -93,7 +93,7 @@ namespace UnityEngine
         private static void Each(string message)
         {
             foreach (var c in Behaviours().ToArray())
-                if (c && c.enabled && c.gameObject.Live && (c.started || message == "OnGUI")) Call(c, message);
+                if (c && c.enabled && c.gameObject.Live && c.started) Call(c, message);
         }
 
         internal static void Call(Component c, string message, params object[] args)
