@@ -11,7 +11,7 @@ public class DomainAndViewTests
     private static Camera Camera(TestHost test) => test.Host.Rig.sceneCam;
     private static bool VoidShown(TestHost test) => (Camera(test).cullingMask & (1 << LayerIndex.world.intVal)) == 0;
 
-    // 20 frames at 4 fps: Gojo's anchor for 2.5 s, then the opponent's; an effect, a prop and a sound
+    // 20 frames at 4 fps: Gojo's anchor for 2.5 s, then the opponent's; an effect, a one-shot, a prop and a sound
     internal static void Cutscene(string folder, int frames = 20, float fps = 4f)
     {
         string Frame(int i) => i < 10 ? "{\"p\":[0,2,5],\"f\":[0,0,-1],\"u\":[0,1,0],\"fov\":50,\"a\":0}"
@@ -19,7 +19,8 @@ public class DomainAndViewTests
         Directory.CreateDirectory(Path.Combine(folder, "cutscene"));
         File.WriteAllText(Path.Combine(folder, "cutscene", "domain_cut.json"),
             "{\"name\":\"cut\",\"fps\":" + fps + ",\"frames\":[" + string.Join(",", Enumerable.Range(0, frames).Select(Frame)) + "]," +
-            "\"effects\":[{\"t\":0.5,\"t1\":1.5,\"fx\":\"FX_CP_050_60301\",\"p\":[0,0,0],\"f\":[0,0,1],\"u\":[0,1,0],\"s\":1,\"a\":0}]," +
+            "\"effects\":[{\"t\":0.5,\"t1\":1.5,\"fx\":\"FX_CP_050_60301\",\"p\":[0,0,0],\"f\":[0,0,1],\"u\":[0,1,0],\"s\":1,\"a\":0}," +
+            "{\"t\":1.2,\"t1\":1.2,\"fx\":\"FX_CP_050_08111\",\"s\":1,\"a\":0}]," +
             "\"props\":[{\"mesh\":\"Sphere\",\"t0\":1.5,\"t1\":2.5,\"a\":1,\"frames\":[{\"t\":0,\"p\":[0,3,0],\"f\":[0,0,1],\"u\":[0,1,0],\"s\":[1,1,1]}]}]," +
             "\"sounds\":[{\"t\":0.5,\"id\":\"cut_se\"}]}");
     }
@@ -64,7 +65,7 @@ public class DomainAndViewTests
     public void TheCutsceneFliesTheCamerasAndRunsItsTimeline()
     {
         using var test = new TestHost(setup: folder => Cutscene(folder));
-        Assert.Contains("[Cutscene] Unlimited Void: 20 frames, 5.0s, 1 effects", test.Log);
+        Assert.Contains("[Cutscene] Unlimited Void: 20 frames, 5.0s, 2 effects", test.Log);
         Transform gojo = test.Host.Player.GetComponent<ModelLocator>().modelTransform.Find("GojoVisual");
         var eyes = gojo.GetComponent<SkinnedMeshRenderer>();
         string Eyes() => string.Join(" ", eyes.sharedMaterials.Select(m => m.name));
@@ -75,6 +76,7 @@ public class DomainAndViewTests
         Assert.NotNull(Live("FX_CP_050_60301(Clone)"));
         test.Run("wait 0.4");
         Assert.Equal("Domain2", Animator(test));
+        Assert.True(Live("FX_CP_050_08111(Clone)").GetComponent<ParticleSystem>().isEmitting);
         Assert.Equal(covered, Eyes());
         test.Run("wait 0.4");
         Assert.NotEqual(covered, Eyes());

@@ -219,7 +219,8 @@ namespace GojoMod.Cinematics
             for (int i = liveEffects.Count - 1; i >= 0; i--)
             {
                 var live = liveEffects[i];
-                if (!live.go || age >= live.e.t1)
+                // A one-shot (no later end) is left to its own lifetime.
+                if (!live.go || (live.e.t1 > live.e.t && age >= live.e.t1))
                 {
                     End(live);
                     liveEffects.RemoveAt(i);

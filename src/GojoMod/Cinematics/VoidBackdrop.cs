@@ -119,6 +119,7 @@ namespace GojoMod.Cinematics
                 node.transform.localScale = (prefabName == "Domain_Hole" ? Vector3.one * 3.5f : Vector3.one) * 1.2f;
                 effects.Add(node);
             }
+            transform.position = centre;   // where the close sound plays
             held = true;
             Destroy(gameObject, seconds);
         }
