@@ -12,7 +12,7 @@ namespace GojoMod
 {
     internal static class GojoSurvivor
     {
-        private const string P = "CYVORO_GOJO_";
+        private const string P = GojoPlugin.TOKEN;
         private static readonly System.Reflection.FieldInfo skillFamilyField =
             typeof(GenericSkill).GetField("_skillFamily", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
 
@@ -97,12 +97,12 @@ namespace GojoMod
             var purpleDef = Skill<CursedEnergySkillDef>("PURPLE", typeof(HollowPurple),
                 "Weapon", 2f, InterruptPriority.Death);
             purpleDef.cost = 70f;
-            ExtraSlot("TaldezoGojoHollowPurple", "PurpleFamily", purpleDef);
+            ExtraSlot(GojoExtraKeys.PurpleSlot, "PurpleFamily", purpleDef);
 
             var domainDef = Skill<CursedEnergySkillDef>("DOMAIN", typeof(UnlimitedVoid),
                 "Weapon", 1f, InterruptPriority.Death);
             domainDef.cost = 100f;
-            ExtraSlot("TaldezoGojoUnlimitedVoid", "DomainFamily", domainDef);
+            ExtraSlot(GojoExtraKeys.DomainSlot, "DomainFamily", domainDef);
 
             bool ignored = false;
             foreach (var state in new[] {

@@ -4,7 +4,7 @@ namespace GojoMod
 {
     internal static class GojoTokens
     {
-        internal const string P = "CYVORO_GOJO_";
+        internal const string P = GojoPlugin.TOKEN;
 
         private static string Pct(float coefficient) => $"{coefficient * 100f:0}%";
         private static string Dmg(string text) => $"<style=cIsDamage>{text}</style>";

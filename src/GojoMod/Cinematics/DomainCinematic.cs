@@ -81,7 +81,7 @@ namespace GojoMod.Cinematics
         {
             if (track == null || !body) return;
             var visual = body.modelLocator && body.modelLocator.modelTransform
-                ? body.modelLocator.modelTransform.Find("GojoVisual") : null;
+                ? body.modelLocator.modelTransform.Find(GojoModel.VisualName) : null;
             if (!visual) return;                                 // a body the staging cannot move
             var c = body.gameObject.AddComponent<DomainCinematic>();
             c.body = body;

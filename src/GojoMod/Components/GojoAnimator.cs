@@ -27,7 +27,7 @@ namespace GojoMod.Components
 			motor = GetComponent<CharacterMotor>();
 			input = GetComponent<InputBankTest>();
 
-			var model = GetComponent<ModelLocator>()?.modelTransform?.Find("GojoVisual");
+			var model = GetComponent<ModelLocator>()?.modelTransform?.Find(GojoModel.VisualName);
 			animator = model ? model.GetComponentInChildren<Animator>() : null;
 		}
 

@@ -17,7 +17,7 @@ namespace GojoMod.Components
         {
             ModelLocator locator = GetComponent<ModelLocator>();
             Transform modelTransform = locator ? locator.modelTransform : null;
-            Transform gojo = modelTransform ? modelTransform.Find("GojoVisual") : null;
+            Transform gojo = modelTransform ? modelTransform.Find(GojoModel.VisualName) : null;
 
             if (!gojo)
             {
@@ -55,7 +55,7 @@ namespace GojoMod.Components
 
         internal void SetEyesUncovered(bool uncovered)
         {
-            Transform gojo = GetComponent<ModelLocator>()?.modelTransform?.Find("GojoVisual");
+            Transform gojo = GetComponent<ModelLocator>()?.modelTransform?.Find(GojoModel.VisualName);
 
             if (!gojo || !GojoBundle.bundle) return;
 

@@ -31,7 +31,7 @@ namespace GojoMod.Components
             sphere.crit = crit;
             sphere.dealsDamage = dealsDamage;
 
-            sphere.mass = GojoFx.SpawnLooping("FX_CP_050_09112", origin, sphere.transform.rotation,
+            sphere.mass = GojoFx.SpawnLooping(GojoFx.PurpleMass, origin, sphere.transform.rotation,
                 sphere.transform, 3.6f);
 
             ShakeEmitter.CreateSimpleShakeEmitter(origin, new Wave
@@ -58,7 +58,7 @@ namespace GojoMod.Components
 
             if (!owner || travelled >= range)
             {
-                GojoFx.Spawn("FX_CP_050_09114", transform.position, transform.rotation, null, 1.2f);
+                GojoFx.Spawn(GojoFx.PurpleEnd, transform.position, transform.rotation, null, 1.2f);
                 Destroy(gameObject);
                 return;
             }

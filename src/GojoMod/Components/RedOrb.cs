@@ -34,7 +34,7 @@ namespace GojoMod.Components
             orb.crit = crit;
             orb.dealsDamage = dealsDamage;
 
-            orb.effect = GojoFx.SpawnLooping("FX_CP_050_08111", from, orb.transform.rotation, orb.transform,
+            orb.effect = GojoFx.SpawnLooping(GojoFx.RedCharge, from, orb.transform.rotation, orb.transform,
                 Mathf.Lerp(3f, 5f, charge) * 1.2f);
         }
 
@@ -77,7 +77,7 @@ namespace GojoMod.Components
             // the blast plus an impact core
             GojoFx.SpawnAll(GojoFx.RedBlast, transform.position,
                 Quaternion.LookRotation(direction), null, size * 1.2f);
-            GojoFx.Spawn("FX_CP_050_08111", transform.position,
+            GojoFx.Spawn(GojoFx.RedCharge, transform.position,
                 Quaternion.LookRotation(direction), null, size * 1.6f * 1.2f);
             GojoSounds.PlayAt(transform.position, "red_fire", false);
 

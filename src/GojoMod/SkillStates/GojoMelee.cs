@@ -49,7 +49,7 @@ namespace GojoMod.SkillStates
             {
                 hasHit = true;
                 var point = characterBody.corePosition + characterDirection.forward * 2.8f;
-                GojoFx.Spawn("FX_CP_050_00211", point, Quaternion.LookRotation(characterDirection.forward));
+                GojoFx.Spawn(GojoFx.Melee, point, Quaternion.LookRotation(characterDirection.forward));
                 if (isAuthority && Hit(point, 3.5f, 2.2f, 600f) > 0)
                     GojoSounds.PlayAt(point, "melee_hit");
             }

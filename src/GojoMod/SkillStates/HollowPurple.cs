@@ -39,7 +39,7 @@ namespace GojoMod.SkillStates
             if (characterMotor) characterMotor.velocity = Vector3.zero;
 
             blue = GojoFx.SpawnLooping(GojoFx.Blue(1), Centre - Right * 0.8f, Quaternion.LookRotation(-Forward), null, 0.54f);
-            red = GojoFx.SpawnLooping("FX_CP_050_08111", Centre + Right * 0.8f, Quaternion.LookRotation(Forward), null, 0.72f);
+            red = GojoFx.SpawnLooping(GojoFx.RedCharge, Centre + Right * 0.8f, Quaternion.LookRotation(Forward), null, 0.72f);
         }
 
         public override void Update()
@@ -64,7 +64,7 @@ namespace GojoMod.SkillStates
                 merged = true;
                 GojoFx.Release(blue);
                 GojoFx.Release(red);
-                GojoFx.Spawn("FX_CP_050_09115", Centre, Quaternion.LookRotation(Forward), transform);
+                GojoFx.Spawn(GojoFx.PurpleCharge, Centre, Quaternion.LookRotation(Forward), transform);
             }
 
             if (!fired && fixedAge >= chargeTime)

@@ -29,9 +29,9 @@ namespace GojoMod.SkillStates
             var aim = GetAimRay().direction;
             FaceDirection(aim);
 
-            orb = GojoFx.SpawnLooping("FX_CP_050_08111", Fingertip(characterBody, aim),
+            orb = GojoFx.SpawnLooping(GojoFx.RedCharge, Fingertip(characterBody, aim),
                 Quaternion.LookRotation(aim), null, 0.4f);
-            air = GojoFx.SpawnLooping("FX_CP_050_08115", characterBody.corePosition,
+            air = GojoFx.SpawnLooping(GojoFx.RedAir, characterBody.corePosition,
                 Quaternion.LookRotation(aim), transform, 1.2f);
             StartAimMode(2.2f);
         }
