@@ -77,8 +77,8 @@ namespace GojoMod
             AssignFamily(locator.primary, "GojoPrimaryFamily", primaryDef);
 
             var blueDef = Skill<CursedEnergySkillDef>("SECONDARY", typeof(Blue),
-                "Weapon", 5f, InterruptPriority.Frozen);
-            blueDef.cost = 25f;
+                "Weapon", GojoStaticValues.blueCooldown, InterruptPriority.Frozen);
+            blueDef.cost = GojoStaticValues.blueCost;
             blueDef.spendOnUse = true;
             AssignFamily(locator.secondary, "GojoSecondaryFamily", blueDef);
 
@@ -89,19 +89,19 @@ namespace GojoMod
             AssignFamily(locator.utility, "GojoUtilityFamily", rctDef);
 
             var redDef = Skill<CursedEnergySkillDef>("SPECIAL", typeof(Red),
-                "Weapon", 6f, InterruptPriority.Frozen);
-            redDef.cost = 25f;
+                "Weapon", GojoStaticValues.redCooldown, InterruptPriority.Frozen);
+            redDef.cost = GojoStaticValues.redCost;
             redDef.spendOnUse = true;
             AssignFamily(locator.special, "GojoSpecialFamily", redDef);
 
             var purpleDef = Skill<CursedEnergySkillDef>("PURPLE", typeof(HollowPurple),
-                "Weapon", 2f, InterruptPriority.Death);
-            purpleDef.cost = 70f;
+                "Weapon", GojoStaticValues.purpleCooldown, InterruptPriority.Death);
+            purpleDef.cost = GojoStaticValues.purpleCost;
             ExtraSlot(GojoExtraKeys.PurpleSlot, "PurpleFamily", purpleDef);
 
             var domainDef = Skill<CursedEnergySkillDef>("DOMAIN", typeof(UnlimitedVoid),
                 "Weapon", 1f, InterruptPriority.Death);
-            domainDef.cost = 100f;
+            domainDef.cost = GojoStaticValues.domainCost;
             ExtraSlot(GojoExtraKeys.DomainSlot, "DomainFamily", domainDef);
 
             bool ignored = false;

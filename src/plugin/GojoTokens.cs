@@ -1,3 +1,4 @@
+using GojoMod.Components;
 using R2API;
 
 namespace GojoMod
@@ -24,26 +25,26 @@ namespace GojoMod
             Add("FAILURE", "..and so he was sealed away.");
 
             Add("PASSIVE_NAME", "Six Eyes / Infinity / Float");
-            Add("PASSIVE_DESC", $"Cursed energy fuels his techniques: starts full, regains {20f:0}% every {10f:0}s and {1f:0}% per enemy hit by his strikes. " +
-                $"{Util("Infinity")} stops the next hit, back after {6f:0}s. Hold jump to {Util("float")}.");
+            Add("PASSIVE_DESC", $"Cursed energy fuels his techniques: starts full, regains {GojoStaticValues.cursedEnergyRegenAmount:0}% every {GojoStaticValues.cursedEnergyRegenEvery:0}s and {GojoStaticValues.cursedEnergyPerHit:0}% per enemy hit by his strikes. " +
+                $"{Util("Infinity")} stops the next hit, back after {GojoController.infinityRecharge:0}s. Hold jump to {Util("float")}.");
 
             Add("PRIMARY_NAME", "Rapid Strikes");
-            Add("PRIMARY_DESC", $"{Util("Agile.")} Close in and strike for {Dmg(Pct(2.2f) + " damage")}, cycling punches, spin kicks and a rising kick.");
+            Add("PRIMARY_DESC", $"{Util("Agile.")} Close in and strike for {Dmg(Pct(GojoStaticValues.meleeDamage) + " damage")}, cycling punches, spin kicks and a rising kick.");
 
             Add("SECONDARY_NAME", "Cursed Technique Lapse: Blue");
-            Add("SECONDARY_DESC", $"Hold to charge, release to send it {25f:0}m to the crosshair. {Util("Drags enemies along")}, then holds {5f:0}s {Util("pulling everything in")} for {Dmg(Pct(0.25f) + " damage")} 10x a second. Costs {25f:0}%; scales with charge and level.");
+            Add("SECONDARY_DESC", $"Hold to charge, release to send it {GojoStaticValues.blueRange:0}m to the crosshair. {Util("Drags enemies along")}, then holds {GojoStaticValues.blueHoldTime:0}s {Util("pulling everything in")} for {Dmg(Pct(GojoStaticValues.blueTickDamage) + " damage")} 10x a second. Costs {GojoStaticValues.blueCost:0}%; scales with charge and level.");
 
             Add("UTILITY_NAME", "Reverse Cursed Technique");
-            Add("UTILITY_DESC", $"Hold to turn cursed energy into {Util("health")}: 1% of the gauge heals 1% of your max health, {20f:0}% a second.");
+            Add("UTILITY_DESC", $"Hold to turn cursed energy into {Util("health")}: 1% of the gauge heals 1% of your max health, {GojoStaticValues.rctRate:0}% a second.");
 
             Add("SPECIAL_NAME", "Cursed Technique Reversal: Red");
-            Add("SPECIAL_DESC", $"Hold to charge, release to fire. Bursts on impact for {Dmg(Pct(10f) + " damage")} and {Util("throws everything away")}. Costs {25f:0}%; scales with charge and level.");
+            Add("SPECIAL_DESC", $"Hold to charge, release to fire. Bursts on impact for {Dmg(Pct(GojoStaticValues.redDamage) + " damage")} and {Util("throws everything away")}. Costs {GojoStaticValues.redCost:0}%; scales with charge and level.");
 
             Add("PURPLE_NAME", "Hollow Purple");
-            Add("PURPLE_DESC", $"Collide Blue and Red into imaginary mass that tears through everything in a line for {Dmg(Pct(8f) + " damage")} many times. Costs {70f:0}%.");
+            Add("PURPLE_DESC", $"Collide Blue and Red into imaginary mass that tears through everything in a line for {Dmg(Pct(GojoStaticValues.purpleTickDamage) + " damage")} many times. Costs {GojoStaticValues.purpleCost:0}%.");
 
             Add("DOMAIN_NAME", "Domain Expansion: Unlimited Void");
-            Add("DOMAIN_DESC", $"Full gauge: expand your domain. Everyone within {45f:0}m is {Util("held helpless")} through the cutscene and {10f:0}s after, losing {Dmg($"{30f:0}% of max health")} (never lethal). Then your strikes become {Util("martial arts")} for {15f:0}s ({Dmg($"+{60f:0}%")}).");
+            Add("DOMAIN_DESC", $"Full gauge: expand your domain. Everyone within {GojoStaticValues.domainRadius:0}m is {Util("held helpless")} through the cutscene and {GojoStaticValues.domainBindTime:0}s after, losing {Dmg($"{Pct(GojoStaticValues.domainHealthShare)} of max health")} (never lethal). Then your strikes become {Util("martial arts")} for {GojoStaticValues.martialArtsTime:0}s ({Dmg($"+{Pct(GojoStaticValues.martialArtsDamageMultiplier - 1f)}")}).");
         }
 
         private static void Add(string key, string value) => LanguageAPI.Add(P + key, value);

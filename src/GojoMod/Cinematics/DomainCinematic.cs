@@ -317,7 +317,7 @@ namespace GojoMod.Cinematics
             // The strip ends onto the closed void, so the dome stays beyond the body while the
             // close plays out.
             if (backdrop && body)
-                backdrop.Hold(body.footPosition, body.transform.rotation, 10f);
+                backdrop.Hold(body.footPosition, body.transform.rotation, GojoStaticValues.domainBindTime);
             else if (backdrop)
                 Destroy(backdrop.gameObject);
         }

@@ -8,7 +8,7 @@ namespace GojoMod.Components
 	// Blue is a sphere, not a bullet. It slides out, settles where it was aimed, and does not fall.
 	public class BlueOrb : MonoBehaviour
 	{
-		const float tick = 0.1f;
+		const float tick = GojoStaticValues.blueTick;
 
 		CharacterBody owner;
 		Vector3 target;
@@ -54,10 +54,10 @@ namespace GojoMod.Components
 
 			if (holdUntil < 0f)
 			{
-				transform.position = Vector3.MoveTowards(transform.position, target, 22f * Time.fixedDeltaTime);
+				transform.position = Vector3.MoveTowards(transform.position, target, GojoStaticValues.blueSpeed * Time.fixedDeltaTime);
 				if ((transform.position - target).sqrMagnitude < 0.01f)
 				{
-					holdUntil = age + 5f;
+					holdUntil = age + GojoStaticValues.blueHoldTime;
 				}
 			}
 			else if (age >= holdUntil)
@@ -72,7 +72,7 @@ namespace GojoMod.Components
 			}
 			nextTick = age + tick;
 
-			float radius = 9f * (holdUntil < 0f ? 0.6f : 1f) * Mathf.Lerp(0.7f, 1.2f, charge);
+			float radius = GojoStaticValues.blueRadius * (holdUntil < 0f ? 0.6f : 1f) * Mathf.Lerp(0.7f, 1.2f, charge);
 			new BlastAttack
 			{
 				attacker = owner.gameObject,
@@ -80,8 +80,8 @@ namespace GojoMod.Components
 				teamIndex = owner.teamComponent.teamIndex,
 				position = transform.position,
 				radius = radius,
-				baseDamage = 0.25f * Strength * owner.damage,
-				baseForce = -380f * Strength, // Pulls things together instead of throwing them apart.
+				baseDamage = GojoStaticValues.blueTickDamage * Strength * owner.damage,
+				baseForce = GojoStaticValues.bluePullForce * Strength, // Pulls things together instead of throwing them apart.
 				crit = crit,
 				procCoefficient = 0.4f,
 				falloffModel = BlastAttack.FalloffModel.None,

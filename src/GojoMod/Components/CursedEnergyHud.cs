@@ -30,17 +30,17 @@ namespace GojoMod.Components
 			Color fill = level >= 3 ? new Color(0.72f, 0.38f, 1f)
 				: level == 2 ? new Color(0.35f, 0.62f, 1f)
 				: new Color(0.55f, 0.82f, 1f);
-			Rect(x, y, width * energy / 100f, height, fill);
+			Rect(x, y, width * energy / GojoStaticValues.cursedEnergyMax, height, fill);
 
 			// Tick marks where the levels begin.
 			float[] breaks = GojoStaticValues.cursedEnergyLevels;
 			for (int i = 0; i < breaks.Length; i++)
 			{
-				Rect(x + width * breaks[i] / 100f - 1f, y, 2f, height, new Color(1f, 1f, 1f, 0.8f));
+				Rect(x + width * breaks[i] / GojoStaticValues.cursedEnergyMax - 1f, y, 2f, height, new Color(1f, 1f, 1f, 0.8f));
 			}
 
 			// It refills on its own; show how close the next 20% is.
-			if (energy < 100f)
+			if (energy < GojoStaticValues.cursedEnergyMax)
 			{
 				float popX = x + width + 10f;
 				float popWidth = 44f;
@@ -48,11 +48,12 @@ namespace GojoMod.Components
 				Rect(popX, y, popWidth * Mathf.Clamp01(regen), height, new Color(0.55f, 0.82f, 1f, 0.9f));
 				GUI.color = Color.white;
 				GUI.Label(new Rect(popX + popWidth + 6f, y - 5f, 120f, 22f),
-					string.Format("+{0:0}%  {1}s", 20f, Mathf.CeilToInt((1f - regen) * 10f)), label);
+					string.Format("+{0:0}%  {1}s", GojoStaticValues.cursedEnergyRegenAmount,
+						Mathf.CeilToInt((1f - regen) * GojoStaticValues.cursedEnergyRegenEvery)), label);
 			}
 
 			string text = $"Cursed Energy {energy:0}%  Lv {level}";
-			if (energy >= 100f)
+			if (energy >= GojoStaticValues.cursedEnergyMax)
 			{
 				text += "  •  Domain Expansion ready";
 			}

@@ -54,7 +54,7 @@ namespace GojoMod.Components
 						attacker = owner.gameObject,
 						inflictor = gameObject,
 						position = victim.corePosition,
-						damage = health.fullCombinedHealth * 0.3f / pulses,
+						damage = health.fullCombinedHealth * GojoStaticValues.domainHealthShare / pulses,
 						damageType = DamageType.NonLethal | DamageType.BypassArmor | DamageType.BypassBlock,
 						damageColorIndex = DamageColorIndex.Void,
 						procCoefficient = 0f,
@@ -82,7 +82,7 @@ namespace GojoMod.Components
 						continue;
 					}
 					// Within 45 m of the centre.
-					if ((body.corePosition - transform.position).sqrMagnitude <= 45f * 45f)
+					if ((body.corePosition - transform.position).sqrMagnitude <= GojoStaticValues.domainRadius * GojoStaticValues.domainRadius)
 					{
 						yield return body;
 					}

@@ -74,7 +74,7 @@ namespace GojoMod.Components
 			body = GetComponent<CharacterBody>();
 			motor = GetComponent<CharacterMotor>();
 			animator = GetComponent<GojoAnimator>();
-			CursedEnergy = 100f;
+			CursedEnergy = GojoStaticValues.cursedEnergyMax;
 			lastLevel = Level;
 		}
 
@@ -94,18 +94,18 @@ namespace GojoMod.Components
 
 			if (GojoPlugin.FreeCursedEnergy != null && GojoPlugin.FreeCursedEnergy.Value)
 			{
-				CursedEnergy = 100f;
+				CursedEnergy = GojoStaticValues.cursedEnergyMax;
 			}
 
 			// Nothing builds up while the bar is full.
-			if (CursedEnergy >= 100f)
+			if (CursedEnergy >= GojoStaticValues.cursedEnergyMax)
 			{
 				RegenProgress = 0f;
 			}
-			else if ((RegenProgress += Time.fixedDeltaTime) >= 10f)
+			else if ((RegenProgress += Time.fixedDeltaTime) >= GojoStaticValues.cursedEnergyRegenEvery)
 			{
-				RegenProgress -= 10f;
-				Gain(20f);
+				RegenProgress -= GojoStaticValues.cursedEnergyRegenEvery;
+				Gain(GojoStaticValues.cursedEnergyRegenAmount);
 			}
 
 			// While floating, his fall speed is capped.
@@ -127,9 +127,9 @@ namespace GojoMod.Components
 
 		internal void Gain(float amount)
 		{
-			CursedEnergy = Mathf.Min(100f, CursedEnergy + amount);
+			CursedEnergy = Mathf.Min(GojoStaticValues.cursedEnergyMax, CursedEnergy + amount);
 			int level = Level;
-			if (level > lastLevel && CursedEnergy >= 100f)
+			if (level > lastLevel && CursedEnergy >= GojoStaticValues.cursedEnergyMax)
 			{
 				GojoSounds.Play(gameObject, "levelmax");
 			}
@@ -183,7 +183,7 @@ namespace GojoMod.Components
 			{
 				return;
 			}
-			CursedEnergyHud.Draw(CursedEnergy, Level, MartialArts, Time.time >= infinityReadyAt, RegenProgress / 10f);
+			CursedEnergyHud.Draw(CursedEnergy, Level, MartialArts, Time.time >= infinityReadyAt, RegenProgress / GojoStaticValues.cursedEnergyRegenEvery);
 		}
 	}
 }

@@ -16,9 +16,9 @@ namespace GojoMod.Components
 
         GameObject mass;
 
-        const float speed = 16f;
-        const float range = 80f;
-        const float strikeInterval = 0.12f;
+        const float speed = GojoStaticValues.purpleSpeed;
+        const float range = GojoStaticValues.purpleRange;
+        const float strikeInterval = GojoStaticValues.purpleTickInterval;
 
         internal static void Spawn(CharacterBody owner, Vector3 origin, Vector3 direction, bool crit, bool dealsDamage)
         {
@@ -75,8 +75,8 @@ namespace GojoMod.Components
                 inflictor = gameObject,
                 teamIndex = owner.teamComponent.teamIndex,
                 position = transform.position,
-                radius = 7f,
-                baseDamage = 8f * owner.damage,
+                radius = GojoStaticValues.purpleRadius,
+                baseDamage = GojoStaticValues.purpleTickDamage * owner.damage,
                 baseForce = 300f,
                 crit = crit,
                 procCoefficient = 0.5f,

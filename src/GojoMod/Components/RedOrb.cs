@@ -17,8 +17,8 @@ namespace GojoMod.Components
 
         GameObject effect;
 
-        const float speed = 70f;
-        const float range = 70f;
+        const float speed = GojoStaticValues.redSpeed;
+        const float range = GojoStaticValues.redRange;
 
         internal static void Spawn(CharacterBody owner, Vector3 from, Vector3 direction,
             int level, float charge, bool crit, bool dealsDamage)
@@ -99,9 +99,9 @@ namespace GojoMod.Components
                     inflictor = gameObject,
                     teamIndex = owner.teamComponent.teamIndex,
                     position = transform.position,
-                    radius = 8f * size,
-                    baseDamage = 10f * power * owner.damage,
-                    baseForce = 7000f * power,
+                    radius = GojoStaticValues.redRadius * size,
+                    baseDamage = GojoStaticValues.redDamage * power * owner.damage,
+                    baseForce = GojoStaticValues.redForce * power,
                     crit = crit,
                     procCoefficient = 1f,
                     falloffModel = BlastAttack.FalloffModel.Linear,

@@ -41,7 +41,7 @@ namespace GojoMod.SkillStates
             var aim = GetAimRay().direction;
             orb.transform.position = HandPoint(characterBody, aim);
             // it grows as it charges
-            var grown = Mathf.Clamp01(age / 1.5f);
+            var grown = Mathf.Clamp01(age / GojoStaticValues.blueMaxCharge);
             orb.transform.localScale = Vector3.one * Mathf.Lerp(0.25f, 1f, grown) * 1.2f;
         }
 
@@ -53,9 +53,9 @@ namespace GojoMod.SkillStates
             if (!inputBank || !inputBank.skill2.down || fixedAge >= 2.1f)
                 outer.SetNextState(new BlueFire
                 {
-                    charge = Mathf.Clamp01(fixedAge / 1.5f),
+                    charge = Mathf.Clamp01(fixedAge / GojoStaticValues.blueMaxCharge),
                     level = level,
-                    target = AimPoint(25f)
+                    target = AimPoint(GojoStaticValues.blueRange)
                 });
         }
 

@@ -21,7 +21,7 @@ namespace GojoMod.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            duration = 0.55f / attackSpeedStat;
+            duration = GojoStaticValues.meleeDuration / attackSpeedStat;
             hitTime = duration * 0.4f;      // lands as the strike snaps out
             StartAimMode(duration + 0.5f);
             var step = gojo && gojo.MartialArts ? "MartialArts" : steps[nextStep++ % steps.Length];
@@ -50,7 +50,7 @@ namespace GojoMod.SkillStates
                 hasHit = true;
                 var point = characterBody.corePosition + characterDirection.forward * 2.8f;
                 GojoFx.Spawn(GojoFx.Melee, point, Quaternion.LookRotation(characterDirection.forward));
-                if (isAuthority && Hit(point, 3.5f, 2.2f, 600f) > 0)
+                if (isAuthority && Hit(point, GojoStaticValues.meleeRadius, GojoStaticValues.meleeDamage, 600f) > 0)
                     GojoSounds.PlayAt(point, "melee_hit");
             }
 

@@ -38,7 +38,7 @@ namespace GojoMod.SkillStates
             DamageType type = DamageType.Generic, float procCoefficient = 1f)
         {
             // empowered strikes hit harder (+60%)
-            if (gojo && gojo.MartialArts) damageCoefficient *= 1.6f;
+            if (gojo && gojo.MartialArts) damageCoefficient *= GojoStaticValues.martialArtsDamageMultiplier;
             var result = new BlastAttack
             {
                 attacker = gameObject,
@@ -55,7 +55,7 @@ namespace GojoMod.SkillStates
                 damageType = type
             }.Fire();
 
-            if (result.hitCount > 0 && gojo) gojo.Gain(1f * result.hitCount);
+            if (result.hitCount > 0 && gojo) gojo.Gain(GojoStaticValues.cursedEnergyPerHit * result.hitCount);
             return result.hitCount;
         }
 

@@ -28,7 +28,7 @@ namespace GojoMod.SkillStates
         public override void OnEnter()
         {
             base.OnEnter();
-            if (gojo) gojo.Spend(70f);
+            if (gojo) gojo.Spend(GojoStaticValues.purpleCost);
             chargeTime = Mathf.Max(1.2f, ClipLength("Purple1"));
             duration = chargeTime + Mathf.Max(0.5f, ClipLength("Purple2"));
             Anim("Purple1", chargeTime);

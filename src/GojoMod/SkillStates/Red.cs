@@ -41,7 +41,7 @@ namespace GojoMod.SkillStates
             base.Update();
             if (!orb) return;
             orb.transform.position = Fingertip(characterBody, GetAimRay().direction);
-            var grown = Mathf.Clamp01(age / 1.2f);
+            var grown = Mathf.Clamp01(age / GojoStaticValues.redMaxCharge);
             orb.transform.localScale = Vector3.one * Mathf.Lerp(1f, 2.5f, grown) * 1.2f;
             if (!holding && age > ClipLength("Red1"))
             {
@@ -62,7 +62,7 @@ namespace GojoMod.SkillStates
             if (!inputBank || !inputBank.skill4.down || fixedAge >= 2f)
                 outer.SetNextState(new RedFire
                 {
-                    charge = Mathf.Clamp01(fixedAge / 1.2f),
+                    charge = Mathf.Clamp01(fixedAge / GojoStaticValues.redMaxCharge),
                     level = level,
                     direction = GetAimRay().direction
                 });

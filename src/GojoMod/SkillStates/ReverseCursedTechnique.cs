@@ -28,7 +28,7 @@ namespace GojoMod.SkillStates
 		{
 			base.FixedUpdate();
 
-			const float costPerSecond = 20f;
+			const float costPerSecond = GojoStaticValues.rctRate;
 			float cost = costPerSecond * Time.fixedDeltaTime;
 
 			if (isAuthority)
@@ -45,7 +45,7 @@ namespace GojoMod.SkillStates
 
 			if (NetworkServer.active && healthComponent)
 			{
-				const float healFraction = 20f / 100f;
+				const float healFraction = GojoStaticValues.rctRate / GojoStaticValues.cursedEnergyMax;
 				healthComponent.HealFraction(healFraction * Time.fixedDeltaTime, default);
 			}
 

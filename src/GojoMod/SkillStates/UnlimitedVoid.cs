@@ -21,7 +21,7 @@ namespace GojoMod.SkillStates
 			if (gojo) gojo.DrainAll();
 
 			bool filmed = Cinematics.DomainCinematic.Length > 0f;
-			duration = filmed ? Cinematics.DomainCinematic.Length : 3.5f;
+			duration = filmed ? Cinematics.DomainCinematic.Length : GojoStaticValues.domainCastTime;
 
 			// The technique is cast where Gojo is standing, and he holds still while it opens.
 			if (characterMotor) characterMotor.velocity = Vector3.zero;
@@ -34,7 +34,7 @@ namespace GojoMod.SkillStates
 
 			if (filmed)
 			{
-				Cinematics.DomainCinematic.Begin(characterBody, FindTarget(45f, 180f));
+				Cinematics.DomainCinematic.Begin(characterBody, FindTarget(GojoStaticValues.domainRadius, 180f));
 			}
 			else
 			{
@@ -47,7 +47,7 @@ namespace GojoMod.SkillStates
 			// The server holds everything nearby still.
 			if (NetworkServer.active)
 			{
-				DomainPulse.Spawn(characterBody, characterBody.footPosition, duration + 10f);
+				DomainPulse.Spawn(characterBody, characterBody.footPosition, duration + GojoStaticValues.domainBindTime);
 			}
 		}
 
@@ -68,13 +68,13 @@ namespace GojoMod.SkillStates
 				{
 					GojoFx.SpawnAll(GojoFx.DomainOpen, characterBody.footPosition, transform.rotation, null, 1.2f);
 					Cinematics.VoidBackdrop.Create(CameraRigController.readOnlyInstancesList)
-						.Hold(characterBody.footPosition, transform.rotation, 10f);
+						.Hold(characterBody.footPosition, transform.rotation, GojoStaticValues.domainBindTime);
 				}
 
 				// Martial Arts for a while after the domain opens.
 				if (gojo)
 				{
-					gojo.MartialArtsUntil = Time.time + 10f + 15f;
+					gojo.MartialArtsUntil = Time.time + GojoStaticValues.domainBindTime + GojoStaticValues.martialArtsTime;
 				}
 			}
 
