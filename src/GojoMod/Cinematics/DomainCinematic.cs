@@ -108,7 +108,7 @@ namespace GojoMod.Cinematics
                 : body.footPosition + body.transform.forward * 6f;
             Vector3 away = body.footPosition - point; away.y = 0f;
             anchor.SetPositionAndRotation(point, Quaternion.LookRotation(away.sqrMagnitude > 0.01f ? away : -body.transform.forward));
-            anchor.localScale = Vector3.one * 1.2f;
+            anchor.localScale = Vector3.one * GojoModel.GameScale;
             return anchor;
         }
 
@@ -196,7 +196,7 @@ namespace GojoMod.Cinematics
             var position = anchor.TransformPoint(V(e.p));
             var rotation = Quaternion.LookRotation(anchor.TransformDirection(V(e.f)), anchor.TransformDirection(V(e.u)));
             // Held below the backdrop's size and carried to the body's 1.2 view scale.
-            float scale = Mathf.Min(e.s > 0.01f ? e.s : 1f, maxBackdropScale) * 1.2f;
+            float scale = Mathf.Min(e.s > 0.01f ? e.s : 1f, maxBackdropScale) * GojoModel.GameScale;
             GameObject go = null;
             // The line's end is a bundled prefab of its own; otherwise the effect comes from the pool.
             if (e.fx == LineEndFx && GojoBundle.bundle)
@@ -299,7 +299,7 @@ namespace GojoMod.Cinematics
                 if (frame.t <= age) f = frame;
             go.transform.SetPositionAndRotation(anchor.TransformPoint(V(f.p)),
                 Quaternion.LookRotation(anchor.TransformDirection(V(f.f)), anchor.TransformDirection(V(f.u))));
-            go.transform.localScale = V(f.s) * 1.2f;
+            go.transform.localScale = V(f.s) * GojoModel.GameScale;
         }
 
         private static Vector3 V(float[] v) { return v == null || v.Length < 3 ? Vector3.forward : new Vector3(v[0], v[1], v[2]); }

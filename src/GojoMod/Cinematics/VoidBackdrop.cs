@@ -97,7 +97,7 @@ namespace GojoMod.Cinematics
             // systems need a proper teardown, so they go back to the pool on destroy.
             foreach (var turn in cloudTurns)
             {
-                var cloud = GojoFx.SpawnLooping("FX_CP_050_60002", centre, rotation * Quaternion.Euler(0f, turn, 0f), null, cloudScale * 1.2f);
+                var cloud = GojoFx.SpawnLooping("FX_CP_050_60002", centre, rotation * Quaternion.Euler(0f, turn, 0f), null, cloudScale * GojoModel.GameScale);
                 if (cloud) effects.Add(cloud);
             }
             var bundle = GojoBundle.bundle;
@@ -113,10 +113,10 @@ namespace GojoMod.Cinematics
             {
                 var prefab = bundle ? bundle.LoadAsset<GameObject>(prefabName) : null;
                 if (!prefab) continue;
-                var position = centre + rotation * (p * 1.2f + Vector3.up * 3f);
+                var position = centre + rotation * (p * GojoModel.GameScale + Vector3.up * 3f);
                 var node = Instantiate(prefab, position,
                     rotation * Quaternion.LookRotation(Vector3.back, Quaternion.Euler(0f, 0f, roll) * Vector3.up));
-                node.transform.localScale = (prefabName == "Domain_Hole" ? Vector3.one * 3.5f : Vector3.one) * 1.2f;
+                node.transform.localScale = (prefabName == "Domain_Hole" ? Vector3.one * 3.5f : Vector3.one) * GojoModel.GameScale;
                 effects.Add(node);
             }
             transform.position = centre;   // where the close sound plays
