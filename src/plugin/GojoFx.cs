@@ -159,7 +159,7 @@ namespace GojoMod
             attrs.vfxPriority = VFXAttributes.VFXPriority.Always;
             attrs.vfxIntensity = VFXAttributes.VFXIntensity.Medium;
             root.AddComponent<DestroyOnTimer>().duration = 2f;
-            R2API.ContentAddition.AddEffect(root);
+            ContentAddition.AddEffect(root);
             return root;
         }
     }

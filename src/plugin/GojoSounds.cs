@@ -189,7 +189,7 @@ namespace GojoMod
             {
                 volume *= VoiceGain;
             }
-            PcmMixer.Voice v = PcmMixer.Play(samples, at ? at.transform : null, at ? at.transform.position : Vector3.zero, (bool)at, volume, loop);
+            PcmMixer.Voice v = PcmMixer.Play(samples, at ? at.transform : null, at ? at.transform.position : Vector3.zero, at, volume, loop);
             if (voice)
             {
                 speaking = v;

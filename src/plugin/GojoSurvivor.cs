@@ -6,6 +6,7 @@ using R2API;
 using UnityEngine;
 using EntityStates;
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 
 namespace GojoMod
@@ -13,12 +14,12 @@ namespace GojoMod
     internal static class GojoSurvivor
     {
         private const string P = GojoPlugin.TOKEN;
-        private static readonly System.Reflection.FieldInfo skillFamilyField =
-            typeof(GenericSkill).GetField("_skillFamily", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+        private static readonly FieldInfo skillFamilyField =
+            typeof(GenericSkill).GetField("_skillFamily", BindingFlags.NonPublic | BindingFlags.Instance);
 
         // slot/skill token suffix -> icon file in the bundle
-        private static readonly System.Collections.Generic.Dictionary<string, string> iconNames =
-            new System.Collections.Generic.Dictionary<string, string> {
+        private static readonly Dictionary<string, string> iconNames =
+            new Dictionary<string, string> {
                 { "PRIMARY", "Primary" }, { "SECONDARY", "Blue" }, { "UTILITY", "RCT" },
                 { "SPECIAL", "Red" }, { "PURPLE", "Purple" }, { "DOMAIN", "Domain" }
             };
@@ -104,11 +105,10 @@ namespace GojoMod
             domainDef.cost = GojoStaticValues.domainCost;
             ExtraSlot(GojoExtraKeys.DomainSlot, "DomainFamily", domainDef);
 
-            bool ignored = false;
             foreach (var state in new[] {
                 typeof(GojoMelee), typeof(ReverseCursedTechnique), typeof(Blue), typeof(BlueFire),
                 typeof(Red), typeof(RedFire), typeof(HollowPurple), typeof(UnlimitedVoid)
-            }) ContentAddition.AddEntityState(state, out ignored);
+            }) ContentAddition.AddEntityState(state, out _);
         }
 
         private static Sprite Icon(string name)

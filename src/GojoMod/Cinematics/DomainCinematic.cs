@@ -282,8 +282,8 @@ namespace GojoMod.Cinematics
         // A prop is re-placed every frame from its own track, in its anchor's coordinates.
         private void SpawnProp(Prop prop)
         {
-            string folder = PropPrefab(prop.mesh);
-            var prefab = folder != null && GojoBundle.bundle ? GojoBundle.bundle.LoadAsset<GameObject>(folder) : null;
+            string prefabName = PropPrefab(prop.mesh);
+            var prefab = prefabName != null && GojoBundle.bundle ? GojoBundle.bundle.LoadAsset<GameObject>(prefabName) : null;
             if (!prefab || prop.frames == null || prop.frames.Count == 0) return;
             var go = Instantiate(prefab);
             liveProps.Add((prop, go));
@@ -306,7 +306,7 @@ namespace GojoMod.Cinematics
 
         private void OnDestroy()
         {
-            foreach (RoR2.CameraRigController r in rigs)
+            foreach (CameraRigController r in rigs)
                 if (r && r.IsOverrideCam(this)) r.SetOverrideCam(null, 0.5f);
             if (opponent)
                 Destroy(opponent.gameObject);

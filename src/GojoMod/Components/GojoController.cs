@@ -159,8 +159,8 @@ namespace GojoMod.Components
 			}
 
 			// Fall damage, armor-piercing hits and damage over time get through Infinity.
-			var falseDamage = DamageType.BypassArmor | DamageType.FallDamage | DamageType.DoT;
-			if ((ulong)(damageInfo.damageType & (DamageTypeCombo)falseDamage) != 0)
+			var passesInfinity = DamageType.BypassArmor | DamageType.FallDamage | DamageType.DoT;
+			if ((ulong)(damageInfo.damageType & (DamageTypeCombo)passesInfinity) != 0)
 			{
 				return;
 			}

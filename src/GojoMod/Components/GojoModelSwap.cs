@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using RoR2;
 using UnityEngine;
@@ -27,7 +28,7 @@ namespace GojoMod.Components
 
             characterModel = modelTransform.GetComponent<CharacterModel>();
 
-            var ours = new System.Collections.Generic.HashSet<Renderer>(
+            var ours = new HashSet<Renderer>(
                 gojo.GetComponentsInChildren<Renderer>(true));
 
             // only single-material renderers go into baseRendererInfos
@@ -88,7 +89,7 @@ namespace GojoMod.Components
                     }
 
                     // P1 takes the renderer's hidden material
-                    if (m.name.EndsWith("_P1") && (bool)hidden)
+                    if (m.name.EndsWith("_P1") && hidden)
                     {
                         return hidden;
                     }

@@ -51,9 +51,7 @@ namespace GojoMod.Components
         {
             float step = speed * Time.fixedDeltaTime;
 
-            Vector3 advance = direction * step;
-
-            transform.position += advance;
+            transform.position += direction * step;
             travelled += step;
 
             if (!owner || travelled >= range)
