@@ -1,11 +1,7 @@
 using System;
-using System.Runtime.CompilerServices;
 using BepInEx;
 using BepInEx.Configuration;
-using GojoMod;
 using GojoMod.Cinematics;
-using GojoMod.Components;
-using R2API;
 using RoR2;
 using UnityEngine;
 

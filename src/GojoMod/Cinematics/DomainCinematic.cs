@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using BepInEx.Logging;
 using GojoMod.Components;
 using RoR2;
 using UnityEngine;

@@ -1,6 +1,5 @@
 using UnityEngine;
 using RoR2;
-using RoR2.Projectile;
 using GojoMod.Audio;
 
 namespace GojoMod.Components

@@ -1,6 +1,4 @@
 using UnityEngine;
-using RoR2;
-using GojoMod.Audio;
 
 namespace GojoMod.Components
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
-using UnityEngine.Networking;
 using RoR2;
-using GojoMod.Audio;
 
 namespace GojoMod.Components
 {

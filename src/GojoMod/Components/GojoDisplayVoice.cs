@@ -1,5 +1,4 @@
 using UnityEngine;
-using GojoMod.Audio;
 
 namespace GojoMod.Components
 {

@@ -1,7 +1,5 @@
 using UnityEngine;
 using RoR2;
-using RoR2.Skills;
-using EntityStates;
 using BepInEx.Configuration;
 
 namespace GojoMod.Components

@@ -1,7 +1,5 @@
 using EntityStates;
-using GojoMod.Components;
 using UnityEngine;
-using RoR2;
 
 namespace GojoMod.SkillStates
 {

@@ -1,7 +1,6 @@
 using EntityStates;
 using GojoMod.Components;
 using UnityEngine;
-using RoR2;
 
 namespace GojoMod.SkillStates
 {

@@ -1,5 +1,4 @@
 using EntityStates;
-using GojoMod.Components;
 using UnityEngine;
 using RoR2;
 using GojoMod.Audio;

@@ -1,11 +1,7 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using BepInEx.Configuration;
-using R2API;
 using RoR2;
-using RoR2.Skills;
 using EntityStates;
-using GojoMod.Components;
 
 namespace GojoMod.SkillStates
 {

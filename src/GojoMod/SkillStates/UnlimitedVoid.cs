@@ -1,9 +1,6 @@
 using UnityEngine;
 using UnityEngine.Networking;
-using BepInEx.Configuration;
-using R2API;
 using RoR2;
-using RoR2.Skills;
 using EntityStates;
 using GojoMod.Components;
 
